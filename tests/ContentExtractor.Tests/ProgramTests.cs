@@ -14,7 +14,16 @@ namespace AIKnowledgeBaseExtractor.Tests
     /// </summary>
     public class ProgramTests : IDisposable
     {
-        private readonly string folder = Directory.CreateTempSubdirectory("extractor-").FullName;
+        private readonly string folder;
+        private readonly string input;
+        private readonly string output;
+
+        public ProgramTests()
+        {
+            folder = Directory.CreateTempSubdirectory("extractor-").FullName;
+            input = Path.Combine(folder, "page.html");
+            output = Path.Combine(folder, "page.content.html");
+        }
 
         public void Dispose() => Directory.Delete(folder, true);
 
@@ -42,10 +51,9 @@ namespace AIKnowledgeBaseExtractor.Tests
         // the text of the file it wrote, which must start with the UTF-8 byte order mark.
         private string Extract(string html, out string report)
         {
-            var input = Path.Combine(folder, "page.html");
             File.WriteAllText(input, html);
             report = Run(input);
-            var bytes = File.ReadAllBytes(Path.Combine(folder, "page.content.html"));
+            var bytes = File.ReadAllBytes(output);
             Assert.Equal(Encoding.UTF8.GetPreamble(), bytes.Take(3));
             return Encoding.UTF8.GetString(bytes, 3, bytes.Length - 3);
         }
@@ -71,7 +79,7 @@ namespace AIKnowledgeBaseExtractor.Tests
                 + "<p>Read the <a href=\"https://example.org/doc\">docs</a>, then run it.</p>"
                 + "<img src=\"pic.png\" alt=\"Diagram\"><table border=\"1\"><tr><td colspan=\"2\">Cell</td></tr></table>"
                 + "</div></body></html>", content);
-            Assert.Contains("Extracted content saved to: " + Path.Combine(folder, "page.content.html"), report);
+            Assert.Contains("Extracted content saved to: " + output, report);
             Assert.Contains("Original size: 690 bytes", report);
             Assert.Contains("Content-only size: 271 bytes", report);
             Assert.Contains("Reduction: 419 bytes (60.72%)", report);
@@ -98,13 +106,12 @@ namespace AIKnowledgeBaseExtractor.Tests
         [Fact]
         public void Writes_a_utf16_page_back_in_utf16_with_its_byte_order_mark()
         {
-            var input = Path.Combine(folder, "page.html");
             File.WriteAllText(input, "<head><title>T</title></head><p>Grüße</p>", Encoding.Unicode);
 
             Run(input);
 
             Assert.Equal(Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes("<p>Grüße</p>")),
-                File.ReadAllBytes(Path.Combine(folder, "page.content.html")));
+                File.ReadAllBytes(output));
         }
 
         [Fact]
@@ -113,9 +120,8 @@ namespace AIKnowledgeBaseExtractor.Tests
             Assert.Contains("Usage: ContentExtractor.exe <input.html>", Run());
             Assert.Contains("Error: File not found.", Run(Path.Combine(folder, "missing.html")));
 
-            var input = Path.Combine(folder, "page.html");
             File.WriteAllText(input, "<p>Text</p>");
-            Directory.CreateDirectory(Path.Combine(folder, "page.content.html"));
+            Directory.CreateDirectory(output);
             Assert.Contains("Error processing file", Run(input));
             Assert.Single(Directory.GetFiles(folder));
         }
